@@ -3,7 +3,7 @@ using System.Net.Http.Headers;
 using EPiServer.Social.Ratings.Rest.Contracts;
 using Newtonsoft.Json;
 
-namespace EPiServer.Social.Ratings.Rest
+namespace EPiServer.Social.Ratings.Rest.V2
 {
     /// <summary>
     /// Creates message requests for rating operations.

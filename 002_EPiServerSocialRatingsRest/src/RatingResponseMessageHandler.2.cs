@@ -7,7 +7,7 @@ using EPiServer.Social.Common.Rest.Contracts;
 using EPiServer.Social.Ratings.Core;
 using EPiServer.Social.Ratings.Rest.Contracts;
 
-namespace EPiServer.Social.Ratings.Rest
+namespace EPiServer.Social.Ratings.Rest.V2
 {
     /// <summary>
     /// Handles concrete responses for supported operations of the rating service.

@@ -4,7 +4,7 @@ using EPiServer.Social.Common;
 using EPiServer.Social.Ratings.Rest.Contracts;
 using Newtonsoft.Json;
 
-namespace EPiServer.Social.Ratings.Rest
+namespace EPiServer.Social.Ratings.Rest.V2
 {
     /// <summary>
     /// Creates message requests for rating statistics operations.

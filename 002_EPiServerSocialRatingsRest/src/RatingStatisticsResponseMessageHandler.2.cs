@@ -7,7 +7,7 @@ using EPiServer.Social.Common.Rest;
 using EPiServer.Social.Common.Rest.Contracts;
 using EPiServer.Social.Ratings.Rest.Contracts;
 
-namespace EPiServer.Social.Ratings.Rest
+namespace EPiServer.Social.Ratings.Rest.V2
 {
 	/// <summary>
 	/// Handles the response from the http calls.

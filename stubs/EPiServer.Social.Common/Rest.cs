@@ -31,7 +31,8 @@ namespace EPiServer.Social.Common.Rest
 
     /// <summary>
     /// A route that carries criteria in its query string. The setters are the extension methods
-    /// of CriteriaRouteFormatterExtensions, so that each hands back the caller's own formatter type.
+    /// of CriteriaRouteFormatterExtensions, so that each hands back the caller's own formatter type;
+    /// they stand in the enclosing namespace EPiServer.Social, which every caller sees without a using.
     /// </summary>
     public abstract class CriteriaRouteFormatter : RouteFormatter
     {
@@ -43,51 +44,6 @@ namespace EPiServer.Social.Common.Rest
             {
                 this.queryString[key] = value;
             }
-        }
-    }
-
-    public static class CriteriaRouteFormatterExtensions
-    {
-        public static T WithOffset<T>(this T formatter, string offset) where T : CriteriaRouteFormatter
-        {
-            formatter.Set("offset", offset);
-            return formatter;
-        }
-
-        public static T WithSize<T>(this T formatter, string size) where T : CriteriaRouteFormatter
-        {
-            formatter.Set("size", size);
-            return formatter;
-        }
-
-        public static T WithCalculateTotalCount<T>(this T formatter, bool calculateTotalCount) where T : CriteriaRouteFormatter
-        {
-            formatter.Set("calculateTotalCount", calculateTotalCount ? "true" : null);
-            return formatter;
-        }
-
-        public static T WithSort<T>(this T formatter, string sort) where T : CriteriaRouteFormatter
-        {
-            formatter.Set("sort", sort);
-            return formatter;
-        }
-
-        public static T WithExtensionType<T>(this T formatter, string extensionType) where T : CriteriaRouteFormatter
-        {
-            formatter.Set("extensionType", extensionType);
-            return formatter;
-        }
-
-        public static T WithExtensionFilter<T>(this T formatter, string extensionFilter) where T : CriteriaRouteFormatter
-        {
-            formatter.Set("extensionFilter", extensionFilter);
-            return formatter;
-        }
-
-        public static T WithIncludeSubclasses<T>(this T formatter, bool includeSubclasses) where T : CriteriaRouteFormatter
-        {
-            formatter.Set("includeSubclasses", includeSubclasses ? "true" : null);
-            return formatter;
         }
     }
 
@@ -282,6 +238,56 @@ namespace EPiServer.Social.Common.Rest
         public TExtension AdaptFromExtensionResponse<TExtension>(ExtensionResponse response)
         {
             return response.Data.ToObject<TExtension>();
+        }
+    }
+}
+
+namespace EPiServer.Social
+{
+    using EPiServer.Social.Common.Rest;
+
+    public static class CriteriaRouteFormatterExtensions
+    {
+        public static T WithOffset<T>(this T formatter, string offset) where T : CriteriaRouteFormatter
+        {
+            formatter.Set("offset", offset);
+            return formatter;
+        }
+
+        public static T WithSize<T>(this T formatter, string size) where T : CriteriaRouteFormatter
+        {
+            formatter.Set("size", size);
+            return formatter;
+        }
+
+        public static T WithCalculateTotalCount<T>(this T formatter, bool calculateTotalCount) where T : CriteriaRouteFormatter
+        {
+            formatter.Set("calculateTotalCount", calculateTotalCount ? "true" : null);
+            return formatter;
+        }
+
+        public static T WithSort<T>(this T formatter, string sort) where T : CriteriaRouteFormatter
+        {
+            formatter.Set("sort", sort);
+            return formatter;
+        }
+
+        public static T WithExtensionType<T>(this T formatter, string extensionType) where T : CriteriaRouteFormatter
+        {
+            formatter.Set("extensionType", extensionType);
+            return formatter;
+        }
+
+        public static T WithExtensionFilter<T>(this T formatter, string extensionFilter) where T : CriteriaRouteFormatter
+        {
+            formatter.Set("extensionFilter", extensionFilter);
+            return formatter;
+        }
+
+        public static T WithIncludeSubclasses<T>(this T formatter, bool includeSubclasses) where T : CriteriaRouteFormatter
+        {
+            formatter.Set("includeSubclasses", includeSubclasses ? "true" : null);
+            return formatter;
         }
     }
 }
