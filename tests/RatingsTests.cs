@@ -107,6 +107,12 @@ namespace EPiServer.Social.Ratings.Tests
             Assert.Equal(target, read.Target);
             Assert.Equal(4, read.Value.Value);
             Assert.NotEqual(DateTime.MinValue, read.Created);
+
+            // The request factory of the other version builds requests that the service takes too.
+            var otherVersion = new RatingService(new HttpRatingRepository(
+                new CachingHttpClientFactory(this.fixture.Address, 5, new AuthenticatingMessageHandler(new HmacAuthenticationHeaderValueFactory(new HmacAlgorithm("tests", ServiceFixture.Secret)))),
+                new EPiServer.Social.Ratings.Rest.V2.RatingRequestFactory()));
+            Assert.Equal(2, this.ratings.Get(otherVersion.Add(new Rating(NewReference("user"), target, new RatingValue(2))).Id).Value.Value);
         }
 
         [Fact]
