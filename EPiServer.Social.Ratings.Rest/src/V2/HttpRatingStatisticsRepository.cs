@@ -9,7 +9,7 @@ using EPiServer.Social.Ratings.Core;
 using EPiServer.Social.Ratings.Rest.Contracts;
 using Microsoft.Extensions.Options;
 
-namespace EPiServer.Social.Ratings.Rest
+namespace EPiServer.Social.Ratings.Rest.V2
 {
     /// <summary>
     /// A Http implementation of IRatingStatisticsRepository.

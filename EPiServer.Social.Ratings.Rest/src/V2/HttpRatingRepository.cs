@@ -8,7 +8,7 @@ using Microsoft.Extensions.Options;
 using EPiServer.Social.Ratings.Core;
 using EPiServer.Social.Common.Rest.Configuration;
 
-namespace EPiServer.Social.Ratings.Rest
+namespace EPiServer.Social.Ratings.Rest.V2
 {
 	/// <summary>
 	/// Each call sends exactly one request and disposes both the request and the response before
