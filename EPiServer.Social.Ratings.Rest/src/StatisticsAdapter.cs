@@ -112,10 +112,10 @@ namespace EPiServer.Social.Ratings.Rest
             where TExtension : class
         {
             // Select is deferred, so the conversion of each item runs when the page is enumerated.
-            var resultments = pageOfRatingStatisticsResponses.Results.Select(this.AdaptToComposite<TExtension>);
+            var results = pageOfRatingStatisticsResponses.Results.Select(this.AdaptToComposite<TExtension>);
             var totalCount = pageOfRatingStatisticsResponses.TotalCount;
             var hasMoreResults = pageOfRatingStatisticsResponses.HasMore;
-            var page = new ResultPage<Composite<RatingStatistics, TExtension>>(resultments, totalCount, criteriaPageInfo, hasMoreResults);
+            var page = new ResultPage<Composite<RatingStatistics, TExtension>>(results, totalCount, criteriaPageInfo, hasMoreResults);
 
             return page;
         }
